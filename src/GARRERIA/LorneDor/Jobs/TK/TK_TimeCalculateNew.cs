@@ -247,13 +247,13 @@ namespace GARRERIA.LorneDor.Jobs.TK
                     return;
                 }
 
-                // Settings are read by row position, so the row order returned by the query
-                // determines which setting each value comes from.
+                // The overtime flags come from the first settings row; the weekend days and the
+                // mail subject and body from the system variables.
                 bool IsApply_Overday_Holiday = Convert.ToBoolean(dt.Rows[0]["IsApply_Overday"]);//áp dụng check làm thêm ngày lễ
-                bool IsApply_Overday_Weekend = Convert.ToBoolean(dt.Rows[1]["IsApply_Overday"]);
-                string sWeekend_Day = dt.Rows[2]["Value"].ToString().Replace("'", "");//Ngày cuối tuần
-                string sSendMail_SBJ = dt.Rows[3]["Value"].ToString();
-                string sSendMail_BODY = dt.Rows[4]["Value"].ToString();
+                bool IsApply_Overday_Weekend = Convert.ToBoolean(dt.Rows[0]["IsApply_Weekendday"]);
+                string sWeekend_Day = sWeek_End.Replace("'", "");//Ngày cuối tuần
+                string sSendMail_SBJ = GarreriaMainSchedulerNew.SystemVars["SendMail_SBJ"].ToString();
+                string sSendMail_BODY = GarreriaMainSchedulerNew.SystemVars["SendMail_BODY"].ToString();
                 // The whole recalculation and email stage runs only when
                 // TIME_TK_GET_DATA_DIFFERENCE is true. Otherwise IsCalcData has no effect beyond
                 // the settings query.
@@ -314,7 +314,7 @@ namespace GARRERIA.LorneDor.Jobs.TK
                                     dateTimeEnd = GARRERIA.Base.Utilities.Functions.GetDateTimeServer(GarreriaMainSchedulerNew);
                                     if (sError == string.Empty)
                                     {
-                                        sError = "Lấy chênh lệch lấy chênh lệch thành công từ ngày " + v_vdStart_Period.ToShortDateString() + " đến ngày " + dtCreate_Date.AddDays(5).ToShortDateString();
+                                        sError = "Lấy chênh lệch lấy chênh lệch thành công từ ngày " + v_vdStart_Period.ToShortDateString() + " đến ngày " + dtCreate_Date.AddDays(-5).ToShortDateString();
                                     }
                                     obj.Logging(dateTimeStart, dateTimeEnd, GarreriaMainSchedulerNew.UserInfo.ClientMachineName, GarreriaMainSchedulerNew.UserInfo.ClientIP, sError, "", sError_Text, sLog);
 
@@ -361,13 +361,14 @@ namespace GARRERIA.LorneDor.Jobs.TK
                                         {
                                             if (Microsoft.Practices.EnterpriseLibrary.Global.Utilities.Functions.InList(dtCreate_Date.AddDays(1).DayOfWeek.ToString().Trim(), sWeekend_Day))//tính theo ngày của mình
                                             {
-                                                // For the +1 day, the Hr_Time_Work_V4 object loaded
-                                                // for day -2 is reused. The +2 and +3 branches load
-                                                // a fresh object for their own date.
                                                 dtCreate = dtCreate_Date.AddDays(1);
                                                 string str2_Error = string.Empty;
                                                 string strOut_Session = string.Empty;
                                                 int iLaborDifference = 0;//lấy thiếu hụt vào ra về tháng
+
+                                                objHr_Time_Work = new GARRERIA.HRMBusiness.TimeKeeping.Hr_Time_Work_V4(GarreriaMainSchedulerNew, dtCreate, dtCreate);
+                                                objHr_Time_Work.TimeWorkTypeId = TimeWorkType;
+                                                objHr_Time_Work.LoadData();
                                                 str2_Error = new GARRERIA.HRMUI.TimeKeeping.FrmOption_Send_TimeSheet_V4_Print(GarreriaMainSchedulerNew, objHr_Time_Work).Sent_Email(ref strOut_Session, ref iLaborDifference, objHr_Time_Work, dtCreate, IsApply_Overday_Holiday, IsApply_Overday_Weekend, sSendMail_SBJ, sSendMail_BODY, Convert.ToBoolean(Convert.ToInt16(0)));
                                                 sLog = string.Concat(sLog, ", SendEmailSpecial ", iLaborDifference.ToString(), ", ", strOut_Session, str2_Error);
                                             }
