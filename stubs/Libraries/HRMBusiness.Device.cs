@@ -53,9 +53,10 @@ namespace GARRERIA.HRMBusiness.TimeKeeping
 
         public void UpdateData()
         {
+            string insert = "INSERT INTO Hr_Calculate_Timer_Log (" + string.Join(", ", Columns) + ") VALUES (@" + string.Join(", @", Columns) + ")";
             foreach (DataRow row in DataTable.Rows.Cast<DataRow>().Where(r => r.RowState == DataRowState.Added))
             {
-                DbCommand cmd = _main.DbMain.GetSqlStringCommand("INSERT INTO Hr_Calculate_Timer_Log (" + string.Join(", ", Columns) + ") VALUES (@" + string.Join(", @", Columns) + ")");
+                DbCommand cmd = _main.DbMain.GetSqlStringCommand(insert);
                 foreach (string column in Columns)
                 {
                     _main.DbMain.AddInParameter(cmd, "@" + column, column.StartsWith("Date_") ? DbType.DateTime : DbType.String, row[column]);
