@@ -41,7 +41,7 @@ namespace DeviceStandIn
         private TimeSpan _clockOffset;
 
         /// <summary>
-        /// Serves one connection after another until Stop.
+        /// Serves one connection after another.
         /// </summary>
         public void Serve()
         {
@@ -59,11 +59,6 @@ namespace DeviceStandIn
                     }
                 }
             }
-        }
-
-        public void Stop()
-        {
-            _listener.Stop();
         }
 
         private void Handle(Stream stream)
