@@ -88,7 +88,7 @@ namespace GARRERIA.LorneDor.Tests
             File.WriteAllLines(file, records);
             DeviceStandIn.Device device = new DeviceStandIn.Device(0, file);
             new Thread(device.Serve) { IsBackground = true }.Start();
-            Db.Exec("INSERT INTO Dm_Time_Device VALUES (@p0, @p1, '127.0.0.1', @p2)", id, "Thiết bị " + id, device.Port);
+            Register(id, device.Port);
             return device;
         }
 
@@ -101,6 +101,11 @@ namespace GARRERIA.LorneDor.Tests
             listener.Start();
             int port = ((IPEndPoint)listener.LocalEndpoint).Port;
             listener.Stop();
+            Register(id, port);
+        }
+
+        private static void Register(string id, int port)
+        {
             Db.Exec("INSERT INTO Dm_Time_Device VALUES (@p0, @p1, '127.0.0.1', @p2)", id, "Thiết bị " + id, port);
         }
     }
