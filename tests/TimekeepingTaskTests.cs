@@ -133,27 +133,44 @@ namespace GARRERIA.LorneDor.Tests
         public void AnUnknownTimeWorkTypeCalculatesNothingAndItsErrorEndsInTheTimerLog()
         {
             Employees();
+            Db.Exec("UPDATE Sys_System_Var SET Var_Value = 'True' WHERE Var_Name = 'TIME_TK_IS_CLOSE_PERIOD'");
 
             Run.Program("TK_TIME_CALC_NEW", "0", "", "0", "1", "XX", "0");
 
             Assert.Equal(0, Count("Hr_Time_Work_V4"));
             Assert.Equal("Không tìm thấy loại thời gian làm việc: XX", Db.Rows("SELECT Message FROM Hr_Calculate_Timer_Log ORDER BY Id DESC").First()[0]);
+            if ((DateTime.Today.AddDays(-1) - new DateTime(DateTime.Today.Year, DateTime.Today.Month, 1)).Days > 5)
+            {
+                Assert.Contains("Không tìm thấy loại thời gian làm việc: XX", (string)Db.Rows("SELECT Send_Email_Error FROM Hr_Calculate_Timer_Log WHERE Message LIKE 'Lấy chênh lệch lấy chênh lệch%'").Single()[0]);
+            }
         }
 
         [Fact]
-        public void TheTimesheetMailsGoToEachEmployeeAndAHolidayShowsOvertime()
+        public void TheTimesheetMailsOfTheGivenTimeWorkTypeGoToEachEmployeeAndAHolidayShowsOvertime()
         {
             Employees();
             Db.Exec("UPDATE Sys_System_Var SET Var_Value = 'True' WHERE Var_Name IN ('Auto_Send_Email', 'Send_Email_Day_Next');"
-                + " UPDATE Hr_Time_Work SET IsApply_Overday = true; INSERT INTO Hr_Holiday VALUES (CURRENT_DATE)");
+                + " UPDATE Hr_Time_Work SET IsApply_Overday = true; INSERT INTO Hr_Holiday VALUES (CURRENT_DATE); INSERT INTO Hr_Time_Work_Type VALUES ('CA', '08:00', '17:00')");
 
-            Run.Program("TK_TIME_CALC_NEW", "0", "", "0", "1", "HC", "1");
+            Run.Program("TK_TIME_CALC_NEW", "0", "", "0", "1", "CA", "1");
 
             var mails = SmtpSink.BodiesTo("a@example.com");
             Assert.Equal(2, mails.Count);
             Assert.Contains("Ngày " + DateTime.Today.AddDays(-2).ToString("dd/MM/yyyy") + ": giờ vào 08:10, giờ ra 16:55, số phút làm việc 525, số phút thiếu 15", mails[0]);
             Assert.Contains("Ngày " + DateTime.Today.ToString("dd/MM/yyyy") + ": giờ vào 08:10, giờ ra 16:55, số phút làm việc 525, số phút làm thêm 525", mails[1]);
             Assert.Equal(2, SmtpSink.Mails.Count);
+        }
+
+        [Fact]
+        public void WhenTheRunDateAndTheNextDayAreWeekEndDaysTheNextDayIsMailedWithItsOwnData()
+        {
+            Employees();
+            Db.Exec("UPDATE Sys_System_Var SET Var_Value = 'True' WHERE Var_Name = 'Auto_Send_Email'; UPDATE Sys_System_Var SET Var_Value = @p0 WHERE Var_Name = 'Auto_Send_Email_Week_End';"
+                + " INSERT INTO Hr_Time_Work_V4 (Employee_Id, Work_Date, Time_Work_Type_Id) VALUES ('E1', CURRENT_DATE + 1, 'HC')", "'" + DateTime.Today.DayOfWeek + "','" + DateTime.Today.AddDays(1).DayOfWeek + "'");
+
+            Run.Program("TK_TIME_CALC_NEW", "0", "", "0", "1", "HC", "1");
+
+            Assert.Contains("Ngày " + DateTime.Today.AddDays(1).ToString("dd/MM/yyyy") + ": giờ vào , giờ ra , số phút làm việc 0, số phút thiếu 0", SmtpSink.BodiesTo("a@example.com").Single());
         }
 
         [Fact]

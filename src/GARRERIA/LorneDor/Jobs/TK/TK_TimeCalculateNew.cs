@@ -74,8 +74,8 @@ namespace GARRERIA.LorneDor.Jobs.TK
             }
 
 
-            // Passed to every ServiceCalculateTimeWork call and to the day -2 object, but not to
-            // the current-day object.
+            // Passed to every ServiceCalculateTimeWork call and to every Hr_Time_Work_V4 object
+            // that is mailed.
             TimeWorkType = args[5];
 
             try
@@ -309,14 +309,14 @@ namespace GARRERIA.LorneDor.Jobs.TK
                                 }
                                 finally
                                 {
-                                    // Writes one timer log row for the catch-up pass whether the
-                                    // loop finished or threw.
+                                    // Writes one timer log row for the catch-up pass, with the
+                                    // per-day errors, whether the loop finished or threw.
                                     dateTimeEnd = GARRERIA.Base.Utilities.Functions.GetDateTimeServer(GarreriaMainSchedulerNew);
                                     if (sError == string.Empty)
                                     {
                                         sError = "Lấy chênh lệch lấy chênh lệch thành công từ ngày " + v_vdStart_Period.ToShortDateString() + " đến ngày " + dtCreate_Date.AddDays(-5).ToShortDateString();
                                     }
-                                    obj.Logging(dateTimeStart, dateTimeEnd, GarreriaMainSchedulerNew.UserInfo.ClientMachineName, GarreriaMainSchedulerNew.UserInfo.ClientIP, sError, "", sError_Text, sLog);
+                                    obj.Logging(dateTimeStart, dateTimeEnd, GarreriaMainSchedulerNew.UserInfo.ClientMachineName, GarreriaMainSchedulerNew.UserInfo.ClientIP, sError, sErrorL, sError_Text, sLog);
 
                                     string[] logErrr = { sError, " - ", sError_Text, " - ", sLog };
                                     Logger.LogError(string.Concat(logErrr));
@@ -443,8 +443,7 @@ namespace GARRERIA.LorneDor.Jobs.TK
 
 
 
-                        // Recalculates the run date itself. Unlike day -2, the time work type
-                        // comes from the system key, not from args[5].
+                        // Recalculates the run date itself, for the current-day email.
                         if (GARRERIA.HRMBusiness.TimeKeeping.Hr_Time_Work_V4.ServiceCalculateTimeWork(GarreriaMainSchedulerNew,
                        dtCreate_Date, TimeWorkType, string.Empty, ref sErrorOut, _ListOrganizationID,
                             _ListPrOrganizationID))
@@ -454,7 +453,7 @@ namespace GARRERIA.LorneDor.Jobs.TK
                                 try
                                 {
                                     GARRERIA.HRMBusiness.TimeKeeping.Hr_Time_Work_V4 objHr_Time_Work = new GARRERIA.HRMBusiness.TimeKeeping.Hr_Time_Work_V4(GarreriaMainSchedulerNew, dtCreate_Date, dtCreate_Date);
-                                    objHr_Time_Work.TimeWorkTypeId = GARRERIA.Base.Systems.SystemKeys.GetSystemKeys(GARRERIA.Base.Systems.SystemKeys.SYSTEM_KEYS.HR_TIME_WORK_TYPE_ID);
+                                    objHr_Time_Work.TimeWorkTypeId = TimeWorkType;
                                     objHr_Time_Work.LoadData();
                                     // The current-day email needs both the command-line flag and
                                     // the Send_Email_Day_Next system setting.
