@@ -26,6 +26,15 @@ namespace GARRERIA.LorneDor.Tests
         }
 
         /// <summary>
+        /// Whether a run today makes the catch-up pass: more than 5 days from the period start
+        /// (the month's 1st) to yesterday.
+        /// </summary>
+        private static bool CatchUpRuns
+        {
+            get { return (DateTime.Today.AddDays(-1) - new DateTime(DateTime.Today.Year, DateTime.Today.Month, 1)).Days > 5; }
+        }
+
+        /// <summary>
         /// Employees of organization O1 (the tests' list) with punches on day -2 and today, and
         /// one of O2 outside the list.
         /// </summary>
@@ -120,8 +129,7 @@ namespace GARRERIA.LorneDor.Tests
 
             var rows = Db.Rows("SELECT Employee_Id, Time_In::time::text, Time_Out::time::text, Work_Minutes, Labor_Difference FROM Hr_Time_Work_V4 WHERE Work_Date IN (CURRENT_DATE - 2, CURRENT_DATE) ORDER BY Work_Date, Employee_Id");
             Assert.Equal(new[] { "E1 08:10:00 16:55:00 525 15", "E2   0 0", "E1 08:10:00 16:55:00 525 15", "E2   0 0" }, rows.Select(r => string.Join(" ", r)));
-            DateTime periodStart = new DateTime(DateTime.Today.Year, DateTime.Today.Month, 1);
-            if ((DateTime.Today.AddDays(-1) - periodStart).Days > 5)
+            if (CatchUpRuns)
             {
                 Assert.Equal(2, Count("Hr_Time_Work_V4 WHERE Work_Date = date_trunc('month', CURRENT_DATE)::date + 2"));
             }
@@ -139,7 +147,7 @@ namespace GARRERIA.LorneDor.Tests
 
             Assert.Equal(0, Count("Hr_Time_Work_V4"));
             Assert.Equal("Không tìm thấy loại thời gian làm việc: XX", Db.Rows("SELECT Message FROM Hr_Calculate_Timer_Log ORDER BY Id DESC").First()[0]);
-            if ((DateTime.Today.AddDays(-1) - new DateTime(DateTime.Today.Year, DateTime.Today.Month, 1)).Days > 5)
+            if (CatchUpRuns)
             {
                 Assert.Contains("Không tìm thấy loại thời gian làm việc: XX", (string)Db.Rows("SELECT Send_Email_Error FROM Hr_Calculate_Timer_Log WHERE Message LIKE 'Lấy chênh lệch lấy chênh lệch%'").Single()[0]);
             }
