@@ -22,11 +22,11 @@ namespace GARRERIA.LorneDor.Jobs.TK
         /// <summary>
         /// Defaults that hold until the corresponding args entries are parsed.
         /// </summary>
-        public bool IsGetDataInOut = Convert.ToBoolean(Convert.ToInt16(1));
-        public bool IsSyncTime = Convert.ToBoolean(Convert.ToInt16(0));
-        public bool IsCalcData = Convert.ToBoolean(Convert.ToInt16(1));
+        public bool IsGetDataInOut = true;
+        public bool IsSyncTime = false;
+        public bool IsCalcData = true;
         public string TimeWorkType = GARRERIA.Base.Systems.SystemKeys.GetSystemKeys(GARRERIA.Base.Systems.SystemKeys.SYSTEM_KEYS.HR_TIME_WORK_TYPE_ID);
-        public bool IsAutoSend = Convert.ToBoolean(Convert.ToInt16(0));
+        public bool IsAutoSend = false;
 
 
         /// <summary>
@@ -91,7 +91,7 @@ namespace GARRERIA.LorneDor.Jobs.TK
             _ListOrganizationID = garreriaMain.UserInfo.ListOrganizationID;
             _ListPrOrganizationID = garreriaMain.UserInfo.ListPrOrganizationID;
 
-            GARRERIA.HRMBusiness.TimeKeeping.Hr_Calculate_Timer_Log obj = new GARRERIA.HRMBusiness.TimeKeeping.Hr_Calculate_Timer_Log(garreriaMain, Convert.ToBoolean(Convert.ToInt16(0)));
+            GARRERIA.HRMBusiness.TimeKeeping.Hr_Calculate_Timer_Log obj = new GARRERIA.HRMBusiness.TimeKeeping.Hr_Calculate_Timer_Log(garreriaMain, false);
             // These conversions throw if the system variable is missing or not "True"/"False".
             // That would happen before any stage runs.
             bool bAuto_Send_Email = Convert.ToBoolean(GarreriaMainSchedulerNew.SystemVars["Auto_Send_Email"].ToString());
@@ -131,7 +131,7 @@ namespace GARRERIA.LorneDor.Jobs.TK
                                     {
                                         // Only today's logs are pulled. bSucess decides whether
                                         // the unreachable-device email is sent.
-                                        bool bSucess = GARRERIA.HRMBusiness.TimeKeeping.Sdk.ConnectDeviceNew_SDK.GetAttLogPeriod(GarreriaMainSchedulerNew, drDevice, DateTime.Today, DateTime.Today, ref sErrorDevice, Convert.ToBoolean(Convert.ToInt16(0)), Convert.ToBoolean(Convert.ToInt16(0)));
+                                        bool bSucess = GARRERIA.HRMBusiness.TimeKeeping.Sdk.ConnectDeviceNew_SDK.GetAttLogPeriod(GarreriaMainSchedulerNew, drDevice, DateTime.Today, DateTime.Today, ref sErrorDevice, false, false);
                                         // The clock sync runs after the log pull, whether or not
                                         // the pull succeeded. Its errors are only logged and never
                                         // affect bSucess.
@@ -354,7 +354,7 @@ namespace GARRERIA.LorneDor.Jobs.TK
                                             string str1_Error = string.Empty;
                                             string strOut_Session = string.Empty;
                                             int iLaborDifference = 0;//lấy thiếu hụt vào ra về tháng
-                                            str1_Error = new GARRERIA.HRMUI.TimeKeeping.FrmOption_Send_TimeSheet_V4_Print(GarreriaMainSchedulerNew, objHr_Time_Work).Sent_Email(ref strOut_Session, ref iLaborDifference, objHr_Time_Work, dtCreate, IsApply_Overday_Holiday, IsApply_Overday_Weekend, sSendMail_SBJ, sSendMail_BODY, Convert.ToBoolean(Convert.ToInt16(0)));
+                                            str1_Error = new GARRERIA.HRMUI.TimeKeeping.FrmOption_Send_TimeSheet_V4_Print(GarreriaMainSchedulerNew, objHr_Time_Work).Sent_Email(ref strOut_Session, ref iLaborDifference, objHr_Time_Work, dtCreate, IsApply_Overday_Holiday, IsApply_Overday_Weekend, sSendMail_SBJ, sSendMail_BODY, false);
                                             sLog = string.Concat(sLog, ", SendEmailSpecial ", iLaborDifference.ToString(), ", ", strOut_Session, str1_Error);
                                         }
                                         else if (Microsoft.Practices.EnterpriseLibrary.Global.Utilities.Functions.InList(dtCreate_Date.DayOfWeek.ToString().Trim(), sWeekend_Day))//tính theo ngày của mình
@@ -369,7 +369,7 @@ namespace GARRERIA.LorneDor.Jobs.TK
                                                 objHr_Time_Work = new GARRERIA.HRMBusiness.TimeKeeping.Hr_Time_Work_V4(GarreriaMainSchedulerNew, dtCreate, dtCreate);
                                                 objHr_Time_Work.TimeWorkTypeId = TimeWorkType;
                                                 objHr_Time_Work.LoadData();
-                                                str2_Error = new GARRERIA.HRMUI.TimeKeeping.FrmOption_Send_TimeSheet_V4_Print(GarreriaMainSchedulerNew, objHr_Time_Work).Sent_Email(ref strOut_Session, ref iLaborDifference, objHr_Time_Work, dtCreate, IsApply_Overday_Holiday, IsApply_Overday_Weekend, sSendMail_SBJ, sSendMail_BODY, Convert.ToBoolean(Convert.ToInt16(0)));
+                                                str2_Error = new GARRERIA.HRMUI.TimeKeeping.FrmOption_Send_TimeSheet_V4_Print(GarreriaMainSchedulerNew, objHr_Time_Work).Sent_Email(ref strOut_Session, ref iLaborDifference, objHr_Time_Work, dtCreate, IsApply_Overday_Holiday, IsApply_Overday_Weekend, sSendMail_SBJ, sSendMail_BODY, false);
                                                 sLog = string.Concat(sLog, ", SendEmailSpecial ", iLaborDifference.ToString(), ", ", strOut_Session, str2_Error);
                                             }
                                             else if (Microsoft.Practices.EnterpriseLibrary.Global.Utilities.Functions.InList(dtCreate_Date.AddDays(2).DayOfWeek.ToString().Trim(), sWeekend_Day))//tính theo ngày của mình
@@ -382,7 +382,7 @@ namespace GARRERIA.LorneDor.Jobs.TK
                                                 objHr_Time_Work = new GARRERIA.HRMBusiness.TimeKeeping.Hr_Time_Work_V4(GarreriaMainSchedulerNew, dtCreate, dtCreate);
                                                 objHr_Time_Work.TimeWorkTypeId = TimeWorkType;
                                                 objHr_Time_Work.LoadData();
-                                                str3_Error = new GARRERIA.HRMUI.TimeKeeping.FrmOption_Send_TimeSheet_V4_Print(GarreriaMainSchedulerNew, objHr_Time_Work).Sent_Email(ref strOut_Session, ref iLaborDifference, objHr_Time_Work, dtCreate, IsApply_Overday_Holiday, IsApply_Overday_Weekend, sSendMail_SBJ, sSendMail_BODY, Convert.ToBoolean(Convert.ToInt16(0)));
+                                                str3_Error = new GARRERIA.HRMUI.TimeKeeping.FrmOption_Send_TimeSheet_V4_Print(GarreriaMainSchedulerNew, objHr_Time_Work).Sent_Email(ref strOut_Session, ref iLaborDifference, objHr_Time_Work, dtCreate, IsApply_Overday_Holiday, IsApply_Overday_Weekend, sSendMail_SBJ, sSendMail_BODY, false);
                                                 sLog = string.Concat(sLog, ", SendEmailSpecial ", iLaborDifference.ToString(), ", ", strOut_Session, str3_Error);
                                             }
                                             else if (Microsoft.Practices.EnterpriseLibrary.Global.Utilities.Functions.InList(dtCreate_Date.AddDays(3).DayOfWeek.ToString().Trim(), sWeekend_Day))//tính theo ngày của mình
@@ -395,7 +395,7 @@ namespace GARRERIA.LorneDor.Jobs.TK
                                                 objHr_Time_Work = new GARRERIA.HRMBusiness.TimeKeeping.Hr_Time_Work_V4(GarreriaMainSchedulerNew, dtCreate, dtCreate);
                                                 objHr_Time_Work.TimeWorkTypeId = TimeWorkType;
                                                 objHr_Time_Work.LoadData();
-                                                str4_Error = new GARRERIA.HRMUI.TimeKeeping.FrmOption_Send_TimeSheet_V4_Print(GarreriaMainSchedulerNew, objHr_Time_Work).Sent_Email(ref strOut_Session, ref iLaborDifference, objHr_Time_Work, dtCreate, IsApply_Overday_Holiday, IsApply_Overday_Weekend, sSendMail_SBJ, sSendMail_BODY, Convert.ToBoolean(Convert.ToInt16(0)));
+                                                str4_Error = new GARRERIA.HRMUI.TimeKeeping.FrmOption_Send_TimeSheet_V4_Print(GarreriaMainSchedulerNew, objHr_Time_Work).Sent_Email(ref strOut_Session, ref iLaborDifference, objHr_Time_Work, dtCreate, IsApply_Overday_Holiday, IsApply_Overday_Weekend, sSendMail_SBJ, sSendMail_BODY, false);
                                                 sLog = string.Concat(sLog, ", SendEmailSpecial ", iLaborDifference.ToString(), ", ", strOut_Session, str4_Error);
                                             }
                                         }
@@ -462,7 +462,7 @@ namespace GARRERIA.LorneDor.Jobs.TK
                                         string sErLN = string.Empty;
                                         string sO_Session_ = string.Empty;
                                         int iLaborDifferenceN = 0;//lấy thiếu hụt vào ra về tháng
-                                        sErLN = new GARRERIA.HRMUI.TimeKeeping.FrmOption_Send_TimeSheet_V4_Print(GarreriaMainSchedulerNew, objHr_Time_Work).Sent_Email(ref sO_Session_, ref iLaborDifferenceN, objHr_Time_Work, dtCreate_Date, IsApply_Overday_Holiday, IsApply_Overday_Weekend, sSendMail_SBJ, sSendMail_BODY, Convert.ToBoolean(Convert.ToInt16(0)));
+                                        sErLN = new GARRERIA.HRMUI.TimeKeeping.FrmOption_Send_TimeSheet_V4_Print(GarreriaMainSchedulerNew, objHr_Time_Work).Sent_Email(ref sO_Session_, ref iLaborDifferenceN, objHr_Time_Work, dtCreate_Date, IsApply_Overday_Holiday, IsApply_Overday_Weekend, sSendMail_SBJ, sSendMail_BODY, false);
                                         sLog = string.Concat("Trường hợp email ngày hiện tại", iLaborDifferenceN.ToString(), ", ", sO_Session_, sErLN);
                                     }
                                     else
