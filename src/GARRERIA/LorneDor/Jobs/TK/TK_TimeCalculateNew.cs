@@ -144,15 +144,8 @@ namespace GARRERIA.LorneDor.Jobs.TK
 
                                                 if (sError_Sync == string.Empty)
                                                 {
-                                                    string[] msgLogSync = new string[7];
-                                                    msgLogSync[0] = "Đồng bộ thời gian của thiết bị: ";
-                                                    msgLogSync[1] = drDevice["Dm_Time_Device_Id"]?.ToString();
-                                                    msgLogSync[2] = ", Tên thiết bị: ";
-                                                    msgLogSync[3] = drDevice["Device_Name"]?.ToString();
-                                                    msgLogSync[4] = ", thời gian chấm công: ";
-                                                    msgLogSync[5] = DateTime.Now.ToString();
-                                                    msgLogSync[6] = " thành công";
-                                                    Logger.LogInfo(string.Concat(msgLogSync));
+                                                    Logger.LogInfo(string.Concat("Đồng bộ thời gian của thiết bị: ", drDevice["Dm_Time_Device_Id"]?.ToString(), ", Tên thiết bị: ", drDevice["Device_Name"]?.ToString(),
+                                                        ", thời gian chấm công: ", DateTime.Now.ToString(), " thành công"));
                                                 }
                                                 else
                                                 {
@@ -169,17 +162,9 @@ namespace GARRERIA.LorneDor.Jobs.TK
                                         if (!bSucess)
                                         {
                                             //nếu không kết nối được thì ghi lỗi vào Hr_Calculate_Timer_Log
-                                            string[] msgLog = new string[8];
-                                            msgLog[0] = "Kết nối đến thiết bị: ";
-                                            msgLog[1] = drDevice["Dm_Time_Device_Id"].ToString();
-                                            msgLog[2] = ",";
-                                            msgLog[3] = drDevice["Device_Name"].ToString();
-                                            msgLog[4] = ", IP: ";
-                                            msgLog[5] = drDevice["IP"].ToString();
-                                            msgLog[6] = ", Lỗi: ";
-                                            msgLog[7] = sErrorDevice;
+                                            string sMessages = string.Concat("Kết nối đến thiết bị: ", drDevice["Dm_Time_Device_Id"].ToString(), ",", drDevice["Device_Name"].ToString(),
+                                                ", IP: ", drDevice["IP"].ToString(), ", Lỗi: ", sErrorDevice);
                                             //Send_Email gửi mail nếu lỗi
-                                            string sMessages = string.Concat(msgLog);
                                             string sConfig = GARRERIA.HRMBusiness.HR.Hr_Notifications_Config.SendEmail_Status(GarreriaMainSchedulerNew, GarreriaMainSchedulerNew.ResourceManager.FormTitle("SERVICE", "THK_REGISTER_DATA.OPTION.SERVICE"), sMessages);
                                             sErrorDevice = sErrorDevice + " ," + sConfig;
                                         }
@@ -194,13 +179,9 @@ namespace GARRERIA.LorneDor.Jobs.TK
                                     // The finally appends a line for every processed device,
                                     // successful or not, so sSend_Email_Error accumulates across
                                     // all devices.
-                                    string[] aLog = { sSend_Email_Error, GarreriaMainSchedulerNew.ResourceManager.FormTitle("SERVICE", "THK_REGISTER_DATA.OPTION.SERVICE"), null, null, null, null, null };
-                                    aLog[2] = drDevice["Dm_Time_Device_Id"].ToString();
-                                    aLog[3] = ",";
-                                    aLog[4] = drDevice["Device_Name"].ToString();
-                                    aLog[5] = GarreriaMainSchedulerNew.ResourceManager.FormTitle("SERVICE", "THK_REGISTER_DATA.OPTION.DEVICE_NAME");
-                                    aLog[6] = sErrorDevice;
-                                    sSend_Email_Error = string.Concat(aLog);
+                                    sSend_Email_Error = string.Concat(sSend_Email_Error, GarreriaMainSchedulerNew.ResourceManager.FormTitle("SERVICE", "THK_REGISTER_DATA.OPTION.SERVICE"),
+                                        drDevice["Dm_Time_Device_Id"].ToString(), ",", drDevice["Device_Name"].ToString(),
+                                        GarreriaMainSchedulerNew.ResourceManager.FormTitle("SERVICE", "THK_REGISTER_DATA.OPTION.DEVICE_NAME"), sErrorDevice);
                                 }
                             }
                         }
@@ -300,11 +281,8 @@ namespace GARRERIA.LorneDor.Jobs.TK
                                 }
                                 catch (Exception ex)
                                 {
-                                    string[] logErr = { "Lỗi chênh khi lấy chênh lệch từ ngày ", v_vdStart_Period.ToShortDateString(), " đến ngày ", null, null, null };
-                                    logErr[3] = dtCreate_Date.AddDays(-5).ToShortDateString();
-                                    logErr[4] = " tại thời điểm ";
-                                    logErr[5] = System.DateTime.Now.ToShortTimeString();
-                                    sError = string.Concat(logErr);
+                                    sError = string.Concat("Lỗi chênh khi lấy chênh lệch từ ngày ", v_vdStart_Period.ToShortDateString(), " đến ngày ",
+                                        dtCreate_Date.AddDays(-5).ToShortDateString(), " tại thời điểm ", DateTime.Now.ToShortTimeString());
                                     sErrorL = string.Concat(sErrorL, ex.ToString());
                                 }
                                 finally
@@ -318,8 +296,7 @@ namespace GARRERIA.LorneDor.Jobs.TK
                                     }
                                     obj.Logging(dateTimeStart, dateTimeEnd, GarreriaMainSchedulerNew.UserInfo.ClientMachineName, GarreriaMainSchedulerNew.UserInfo.ClientIP, sError, sErrorL, sError_Text, sLog);
 
-                                    string[] logErrr = { sError, " - ", sError_Text, " - ", sLog };
-                                    Logger.LogError(string.Concat(logErrr));
+                                    Logger.LogError(string.Concat(sError, " - ", sError_Text, " - ", sLog));
                                     sError = string.Empty;
                                     obj.UpdateData();
                                 }
@@ -429,8 +406,7 @@ namespace GARRERIA.LorneDor.Jobs.TK
                                     obj.Logging(dateTimeStart, dateTimeEnd, GarreriaMainSchedulerNew.UserInfo.ClientMachineName,
                                         GarreriaMainSchedulerNew.UserInfo.ClientIP, sError, "", sError_Text, sLog);
 
-                                    string[] slogg = { sError, " - ", sError_Text, " - ", sLog };
-                                    Logger.LogError(string.Concat(slogg));
+                                    Logger.LogError(string.Concat(sError, " - ", sError_Text, " - ", sLog));
                                     sError = string.Empty;
                                     obj.UpdateData();
                                 }
@@ -515,8 +491,7 @@ namespace GARRERIA.LorneDor.Jobs.TK
                         }
                         obj.Logging(dateTimeStart, dateTimeEnd, GarreriaMainSchedulerNew.UserInfo.ClientMachineName,
                             GarreriaMainSchedulerNew.UserInfo.ClientIP, sError, "", sError_Text, sLog);
-                        string[] sLoggg = { sError, " - ", sError_Text, " - ", sLog };
-                        Logger.LogError(string.Concat(sLoggg));
+                        Logger.LogError(string.Concat(sError, " - ", sError_Text, " - ", sLog));
                         sError = string.Empty;
                         obj.UpdateData();
                     }
