@@ -91,7 +91,7 @@ namespace GARRERIA.LorneDor.Jobs.TK
             _ListOrganizationID = garreriaMain.UserInfo.ListOrganizationID;
             _ListPrOrganizationID = garreriaMain.UserInfo.ListPrOrganizationID;
 
-            GARRERIA.HRMBusiness.TimeKeeping.Hr_Calculate_Timer_Log obj = new GARRERIA.HRMBusiness.TimeKeeping.Hr_Calculate_Timer_Log(garreriaMain, false);
+            GARRERIA.HRMBusiness.TimeKeeping.Hr_Calculate_Timer_Log objHr_Calculate_Timer_Log = new GARRERIA.HRMBusiness.TimeKeeping.Hr_Calculate_Timer_Log(garreriaMain, false);
             // These conversions throw if the system variable is missing or not "True"/"False".
             // That would happen before any stage runs.
             bool bAuto_Send_Email = Convert.ToBoolean(GarreriaMainSchedulerNew.SystemVars["Auto_Send_Email"].ToString());
@@ -200,18 +200,18 @@ namespace GARRERIA.LorneDor.Jobs.TK
                     {
                         sError = "Lấy thiết bị đến đổi dữ liệu ngày " + DateTime.Today.ToShortDateString() + " thành công";
                     }
-                    obj.Logging(dateTimeStart, dateTimeEnd, GarreriaMainSchedulerNew.UserInfo.ClientMachineName, GarreriaMainSchedulerNew.UserInfo.ClientIP, sError, sSend_Email_Error, "", "");
+                    objHr_Calculate_Timer_Log.Logging(dateTimeStart, dateTimeEnd, GarreriaMainSchedulerNew.UserInfo.ClientMachineName, GarreriaMainSchedulerNew.UserInfo.ClientIP, sError, sSend_Email_Error, "", "");
                     Logger.LogInfo(string.Concat(sError, sSend_Email_Error));
                     // Reset so later stages do not inherit the pull-stage message as an error.
                     sError = string.Empty;
-                    obj.UpdateData();
+                    objHr_Calculate_Timer_Log.UpdateData();
                 }
             }
 
             if (IsCalcData)
             {
-                string stored = "SELECT IsApply_Overday, IsApply_Weekendday FROM Hr_Time_Work WHERE Service_Type=@Service_Type";
-                DbCommand cmd = GarreriaMainSchedulerNew.DbMain.GetSqlStringCommand(stored);
+                string sSql = "SELECT IsApply_Overday, IsApply_Weekendday FROM Hr_Time_Work WHERE Service_Type=@Service_Type";
+                DbCommand cmd = GarreriaMainSchedulerNew.DbMain.GetSqlStringCommand(sSql);
                 GarreriaMainSchedulerNew.DbMain.AddInParameter(cmd, "@Service_Type", DbType.String, GARRERIA.HRMBusiness.TimeKeeping.Hr_Service_Type.TIMEKEEPING);
                 DataTable dt = GarreriaMainSchedulerNew.DbMain.LoadDataTable(cmd, "Data");
 
@@ -221,10 +221,10 @@ namespace GARRERIA.LorneDor.Jobs.TK
                 {
                     Logger.LogError("Không tìm thấy dữ liệu cấu hình thời gian làm việc trong bảng Hr_Time_Work");
                     dateTimeEnd = GARRERIA.Base.Utilities.Functions.GetDateTimeServer(GarreriaMainSchedulerNew);
-                    obj.Logging(dateTimeStart, dateTimeEnd, GarreriaMainSchedulerNew.UserInfo.ClientMachineName, GarreriaMainSchedulerNew.UserInfo.ClientIP, "Không tìm thấy dữ liệu cấu hình thời gian làm việc trong bảng Hr_Time_Work", "Không tìm thấy dữ liệu cấu hình thời gian làm việc trong bảng Hr_Time_Work", "", "");
+                    objHr_Calculate_Timer_Log.Logging(dateTimeStart, dateTimeEnd, GarreriaMainSchedulerNew.UserInfo.ClientMachineName, GarreriaMainSchedulerNew.UserInfo.ClientIP, "Không tìm thấy dữ liệu cấu hình thời gian làm việc trong bảng Hr_Time_Work", "Không tìm thấy dữ liệu cấu hình thời gian làm việc trong bảng Hr_Time_Work", "", "");
 
                     sError = string.Empty;
-                    obj.UpdateData();
+                    objHr_Calculate_Timer_Log.UpdateData();
                     return;
                 }
 
@@ -294,11 +294,11 @@ namespace GARRERIA.LorneDor.Jobs.TK
                                     {
                                         sError = "Lấy chênh lệch lấy chênh lệch thành công từ ngày " + v_vdStart_Period.ToShortDateString() + " đến ngày " + dtCreate_Date.AddDays(-5).ToShortDateString();
                                     }
-                                    obj.Logging(dateTimeStart, dateTimeEnd, GarreriaMainSchedulerNew.UserInfo.ClientMachineName, GarreriaMainSchedulerNew.UserInfo.ClientIP, sError, sErrorL, sError_Text, sLog);
+                                    objHr_Calculate_Timer_Log.Logging(dateTimeStart, dateTimeEnd, GarreriaMainSchedulerNew.UserInfo.ClientMachineName, GarreriaMainSchedulerNew.UserInfo.ClientIP, sError, sErrorL, sError_Text, sLog);
 
                                     Logger.LogError(string.Concat(sError, " - ", sError_Text, " - ", sLog));
                                     sError = string.Empty;
-                                    obj.UpdateData();
+                                    objHr_Calculate_Timer_Log.UpdateData();
                                 }
                             }
                         }
@@ -403,12 +403,12 @@ namespace GARRERIA.LorneDor.Jobs.TK
                                     {
                                         sError = string.Concat("Lấy chênh lệch vào ra hàng ngày thành công, ngày: ", dtCreate_Date.ToShortDateString());
                                     }
-                                    obj.Logging(dateTimeStart, dateTimeEnd, GarreriaMainSchedulerNew.UserInfo.ClientMachineName,
+                                    objHr_Calculate_Timer_Log.Logging(dateTimeStart, dateTimeEnd, GarreriaMainSchedulerNew.UserInfo.ClientMachineName,
                                         GarreriaMainSchedulerNew.UserInfo.ClientIP, sError, "", sError_Text, sLog);
 
                                     Logger.LogError(string.Concat(sError, " - ", sError_Text, " - ", sLog));
                                     sError = string.Empty;
-                                    obj.UpdateData();
+                                    objHr_Calculate_Timer_Log.UpdateData();
                                 }
                             }
                             catch (Exception ex)
@@ -459,11 +459,11 @@ namespace GARRERIA.LorneDor.Jobs.TK
                                     {
                                         sError = string.Concat("Lấy chênh lệch vào ra hàng ngày thành công, ngày: ", dtCreate_Date.ToShortDateString());
                                     }
-                                    obj.Logging(dateTimeStart, dateTimeEnd, GarreriaMainSchedulerNew.UserInfo.ClientMachineName,
+                                    objHr_Calculate_Timer_Log.Logging(dateTimeStart, dateTimeEnd, GarreriaMainSchedulerNew.UserInfo.ClientMachineName,
                                         GarreriaMainSchedulerNew.UserInfo.ClientIP, sError, "", sError_Text, sLog);
 
                                     sError = string.Empty;
-                                    obj.UpdateData();
+                                    objHr_Calculate_Timer_Log.UpdateData();
                                 }
                             }
                             catch (Exception ex)
@@ -489,11 +489,11 @@ namespace GARRERIA.LorneDor.Jobs.TK
                         {
                             sError = string.Concat("Lấy chênh lệch vào ra hàng ngày thành công, ngày: ", dtCreate_Date.ToShortDateString());
                         }
-                        obj.Logging(dateTimeStart, dateTimeEnd, GarreriaMainSchedulerNew.UserInfo.ClientMachineName,
+                        objHr_Calculate_Timer_Log.Logging(dateTimeStart, dateTimeEnd, GarreriaMainSchedulerNew.UserInfo.ClientMachineName,
                             GarreriaMainSchedulerNew.UserInfo.ClientIP, sError, "", sError_Text, sLog);
                         Logger.LogError(string.Concat(sError, " - ", sError_Text, " - ", sLog));
                         sError = string.Empty;
-                        obj.UpdateData();
+                        objHr_Calculate_Timer_Log.UpdateData();
                     }
                 }
             }
